@@ -60,6 +60,14 @@ namespace MusicConverter.Tests
 		}
 
 		[Fact]
+		public void AnOverlappedNoteEndsWhereTheNextNoteStarts()
+		{
+			var text = Convert("song.mid", new MidiEvent[] { Note(0, 1, 60, 480), Note(240, 1, 62, 480), Note(720, 1, 64, 480) });
+
+			Assert.Contains("  1, 240, 480, 480,\n", text);
+		}
+
+		[Fact]
 		public void ConvertTakesOnlyMidAndMidiFiles()
 		{
 			WriteMidiFile("a.mid", new MidiEvent[] { Note(0, 1, 60, 480) });

@@ -228,13 +228,17 @@ namespace MusicConverter.Midi.Converter
 		private static void HandlePauseBetweenNotes(VbTrack track, int currentVolume, NoteOnEvent note)
 		{
 			var lastEndTime = track.GetLastEndTime();
-			// A note that overlaps the previous one adds no pause; the gap is only filled when the
-			// note starts later.
+			// A note that overlaps the previous one adds no pause and cuts the previous one at its
+			// start; the gap is only filled when the note starts later.
 			if (note.AbsoluteTime > lastEndTime)
 			{
 				var pauseLength = (int)(note.AbsoluteTime - lastEndTime);
 				var pauseNote = new VbNote(currentVolume, pauseLength, -1, lastEndTime);
 				track.Notes.Add(pauseNote);
+			}
+			else if (note.AbsoluteTime < lastEndTime)
+			{
+				track.Notes.Last().NoteLength = (int)(note.AbsoluteTime - track.GetLastStartTime());
 			}
 		}
 
