@@ -250,7 +250,7 @@ namespace MusicConverter.Midi.Converter
 
 		private bool IsValidNote(NoteOnEvent note)
 		{
-			return note != null && (int)note.CommandCode == 0x90 && IsNoteWithLength(note);
+			return note != null && note.CommandCode == MidiCommandCode.NoteOn && IsNoteWithLength(note);
 		}
 
 		/// <summary>
