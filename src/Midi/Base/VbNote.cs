@@ -13,12 +13,12 @@ namespace MusicConverter.Midi.Base
 		internal int NoteNumber { get; }
 		internal long AbsoluteTime { get; }
 
-		public VbNote(int volume, int noteLength, int noteNumber, long absolutTime)
+		public VbNote(int volume, int noteLength, int noteNumber, long absoluteTime)
 		{
 			Volume = volume;
 			NoteLength = noteLength;
 			NoteNumber = noteNumber;
-			AbsoluteTime = absolutTime;
+			AbsoluteTime = absoluteTime;
 		}
 	}
 }

@@ -109,10 +109,10 @@ namespace MusicConverter.Midi.Converter
 		{
 			if (tempo != 0)
 			{
-				var quaterNoteLength = GetQuaterNoteLength(midiFile);
+				var quarterNoteLength = GetQuarterNoteLength(midiFile);
 				// Microseconds per quarter note divided by ticks per quarter note, rounded up to a
 				// multiple of 20; e.g. 500000 / 480 = 1041, giving 1060.
-				return RoundUp((int)(tempo / quaterNoteLength), 20);
+				return RoundUp((int)(tempo / quarterNoteLength), 20);
 			}
 			// Without a tempo event the timer value is 0.
 			return 0;
@@ -123,7 +123,7 @@ namespace MusicConverter.Midi.Converter
 			double tempo = 0;
 			for (int track = 0; track < midiFile.Tracks; track++)
 			{
-				tempo = GetTempFromTrack(midiFile, track);
+				tempo = GetTempoFromTrack(midiFile, track);
 				if (tempo != 0)
 				{
 					break;
@@ -133,7 +133,7 @@ namespace MusicConverter.Midi.Converter
 			return tempo;
 		}
 
-		private static double GetTempFromTrack(MidiFile midiFile, int track)
+		private static double GetTempoFromTrack(MidiFile midiFile, int track)
 		{
 			var events = midiFile.Events.GetTrackEvents(track);
 
@@ -147,7 +147,7 @@ namespace MusicConverter.Midi.Converter
 			return 0;
 		}
 
-		public int GetQuaterNoteLength(MidiFile midiFile)
+		public int GetQuarterNoteLength(MidiFile midiFile)
 		{
 			return midiFile.DeltaTicksPerQuarterNote;
 		}
@@ -209,7 +209,7 @@ namespace MusicConverter.Midi.Converter
 			{
 				// A note starting at the same tick as the previous one is dropped, so chords keep
 				// only their first note.
-				if (NoteAppearsLaterThenCurrentOne(track, note))
+				if (NoteAppearsLaterThanCurrentOne(track, note))
 				{
 					HandlePauseBetweenNotes(track, currentVolume, note);
 					AddNoteToTrack(track, currentVolume, note);
@@ -242,7 +242,7 @@ namespace MusicConverter.Midi.Converter
 			}
 		}
 
-		private static bool NoteAppearsLaterThenCurrentOne(VbTrack track, NoteOnEvent note)
+		private static bool NoteAppearsLaterThanCurrentOne(VbTrack track, NoteOnEvent note)
 		{
 			var lastStartTime = track.GetLastStartTime();
 			return note.AbsoluteTime != lastStartTime;
