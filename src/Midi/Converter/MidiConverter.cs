@@ -139,9 +139,9 @@ namespace MusicConverter.Midi.Converter
 
 			foreach (var e in events)
 			{
-				if (e is TempoEvent)
+				if (e is TempoEvent tempoEvent)
 				{
-					return ((TempoEvent)e).MicrosecondsPerQuarterNote;
+					return tempoEvent.MicrosecondsPerQuarterNote;
 				}
 			}
 			return 0;
@@ -261,7 +261,7 @@ namespace MusicConverter.Midi.Converter
 		{
 			try
 			{
-				var lenth = note.NoteLength;
+				_ = note.NoteLength;
 			}
 			catch (Exception)
 			{
