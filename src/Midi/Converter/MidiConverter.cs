@@ -82,7 +82,7 @@ namespace MusicConverter.Midi.Converter
 
 		private IList<IList<MidiEvent>> GetMidiTracks(MidiFile midiFile)
 		{
-			IList<IList<MidiEvent>> music = new List<IList<MidiEvent>>();
+			IList<IList<MidiEvent>> midiTracks = new List<IList<MidiEvent>>();
 
 			for (int track = 0; track < midiFile.Tracks; track++)
 			{
@@ -92,11 +92,11 @@ namespace MusicConverter.Midi.Converter
 				var validEvents = events.Where(x => IsValidNote(x as NoteOnEvent));
 				if (validEvents.Any())
 				{
-					music.Add(events);
+					midiTracks.Add(events);
 				}
 			}
 
-			return music;
+			return midiTracks;
 		}
 
 		public int GetBarLength(MidiFile midiFile)
